@@ -1,0 +1,7 @@
+namespace Norlatia.Services;
+/// <summary>
+/// Has no members, so nothing here is used.
+/// </summary>
+public class PlatformClass1
+{
+}

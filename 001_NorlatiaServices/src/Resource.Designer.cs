@@ -1,0 +1,16 @@
+#pragma warning disable 1591
+
+namespace Norlatia.Services {
+	
+	
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.1.99.45")]
+	public partial class Resource {
+		
+		public partial class Style {
+			
+			private Style() {
+			}
+		}
+	}
+}
+#pragma warning restore 1591

@@ -1,0 +1,18 @@
+#pragma warning disable 1591
+
+namespace RalbeVik
+{
+	public partial class Resource
+	{
+		public partial class Color
+		{
+			static Color()
+			{
+				Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			private Color()
+			{
+			}
+		}
+	}
+}

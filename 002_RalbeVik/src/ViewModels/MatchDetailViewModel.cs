@@ -1,0 +1,151 @@
+using CommunityToolkit.Maui.Core.Platform;
+using Norlatia.Models.Dto;
+using Norlatia.Services.Interfaces;
+
+namespace RalbeVik.ViewModels;
+
+public class MatchDetailViewModel : BaseViewModel
+{
+    private GetMatchDto _match;
+    private readonly IMatchesService _matchesService;
+    private string _text = "";
+    private string _imageUrl = "";
+    private bool _isDetailsVisible = true;
+    private bool _isCommentsVisible;
+    private bool _isTrophiesVisible;
+
+    public GetMatchDto Match
+    {
+        get => _match;
+        set
+        {
+            _match = value;
+            NotifyPropertyChanged(nameof(Match));
+        }
+    }
+
+    public string Text
+    {
+        get => _text;
+        set
+        {
+            _text = value;
+            NotifyPropertyChanged(nameof(Text));
+        }
+    }
+
+    public string ImageUrl
+    {
+        get => _imageUrl;
+        set
+        {
+            _imageUrl = value;
+            NotifyPropertyChanged(nameof(ImageUrl));
+        }
+    }
+
+    public bool IsDetailsVisible
+    {
+        get => _isDetailsVisible;
+        set
+        {
+            _isDetailsVisible = value;
+            NotifyPropertyChanged(nameof(IsDetailsVisible));
+        }
+    }
+
+    public bool IsCommentsVisible
+    {
+        get => _isCommentsVisible;
+        set
+        {
+            _isCommentsVisible = value;
+            NotifyPropertyChanged(nameof(IsCommentsVisible));
+        }
+    }
+
+    public bool IsTrophiesVisible
+    {
+        get => _isTrophiesVisible;
+        set
+        {
+            _isTrophiesVisible = value;
+            NotifyPropertyChanged(nameof(IsTrophiesVisible));
+        }
+    }
+
+
+    public MatchDetailViewModel(
+        IMatchesService matchesService,
+        IPlayerService playerService,
+        INotificationService notificationService) : base(playerService, notificationService)
+    {
+        _matchesService = matchesService;
+    }
+
+    public async Task GetMatch(int id)
+    {
+        Match = await _matchesService.GetMatch(id);
+    }
+
+    public async Task SendComment()
+    {
+        // Match must be loaded by GetMatch before a comment is sent; Text and ImageUrl go out as
+        // they stand.
+        await _matchesService.SendComment(Text, Match.Id, ImageUrl);
+    }
+
+    public async Task GiveThumbsUp(int id)
+    {
+        await _matchesService.GiveEmoji(id, MatchEmojiType.THUMBS_UP);
+    }
+
+    public async Task GiveThumbsDown(int id)
+    {
+        await _matchesService.GiveEmoji(id, MatchEmojiType.THUMBS_DOWN);
+    }
+
+    public void CreateMatch(CreateMatchModel createMatchModel)
+    {
+        base.CreateMatchBase(createMatchModel);
+    }
+
+    public async Task GetMatchEmojies(int matchId)
+    {
+        // Results go onto the loaded Match whatever matchId is passed, so both must refer to the
+        // same match.
+        Match.EmojiesContext = await _matchesService.GetMatchEmojies(matchId);
+    }
+
+    public async Task GetMatchComments(int matchId)
+    {
+        Match.CommentsContext = await _matchesService.GetMatchComments(matchId);
+    }
+
+    /// <summary>
+    /// Derives per-set and per-goal display values from the player ids already in the model.
+    /// </summary>
+    public void FillCustomProperties(GetMatchDto matchModel)
+    {
+        foreach (var set in matchModel.Sets)
+        {
+            // SetNumber is the set's 1-based position in Sets.
+            set.SetNumber = matchModel.Sets.ToList().IndexOf(set) + 1;
+            // A goal counts for a team when its scorer is that team's offense or defense player in
+            // this set.
+            var teamAScorers = set.Goals.Where(goal => goal.IdPlayer == set.IdPlayerTeamAOffense || goal.IdPlayer == set.IdPlayerTeamADefense).ToList();
+            var teamBScorers = set.Goals.Where(goal => goal.IdPlayer == set.IdPlayerTeamBOffense || goal.IdPlayer == set.IdPlayerTeamBDefense).ToList();
+            foreach (var goal in set.Goals)
+            {
+                goal.PlayerDisplayName = matchModel.Players.FirstOrDefault(x => x.IdPlayer == goal.IdPlayer).DisplayName;
+                goal.IsTeamAGoal = teamAScorers.Any(x => x.Id == goal.Id);
+                // True for a goal by the offense player of either team.
+                goal.IsOffense = goal.IdPlayer == set.IdPlayerTeamBOffense || goal.IdPlayer == set.IdPlayerTeamAOffense;
+                // Running score within the set; IndexOf gives -1 for the other team's goals, so
+                // they get 0. With goals A, B, A the third goal has TeamAScore 2 and TeamBScore 0.
+                goal.TeamAScore = teamAScorers.IndexOf(goal) + 1;
+                goal.TeamBScore = teamBScorers.IndexOf(goal) + 1;
+            }
+        }
+    }
+}

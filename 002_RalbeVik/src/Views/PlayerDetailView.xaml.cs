@@ -1,0 +1,6 @@
+namespace RalbeVik.Views
+{
+    public partial class PlayerDetailView : BasePage
+    {
+    }
+}
