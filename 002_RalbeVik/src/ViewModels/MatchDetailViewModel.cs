@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Core.Platform;
 using Norlatia.Models.Dto;
 using Norlatia.Services.Interfaces;
 
@@ -120,6 +119,19 @@ public class MatchDetailViewModel : BaseViewModel
     public async Task GetMatchComments(int matchId)
     {
         Match.CommentsContext = await _matchesService.GetMatchComments(matchId);
+    }
+
+    /// <summary>
+    /// Reloads the match shown, with its comments and emojis, each time its page appears.
+    /// </summary>
+    public async Task OnAppearing()
+    {
+        var id = Match.Id;
+        var match = await _matchesService.GetMatch(id);
+        FillCustomProperties(match);
+        match.CommentsContext = await _matchesService.GetMatchComments(id);
+        match.EmojiesContext = await _matchesService.GetMatchEmojies(id);
+        Match = match;
     }
 
     /// <summary>

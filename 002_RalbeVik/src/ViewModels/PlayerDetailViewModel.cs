@@ -1,5 +1,4 @@
 using Norlatia.Models.Dto;
-using Norlatia.Models.Enums;
 using Norlatia.Services.Interfaces;
 
 namespace RalbeVik.ViewModels;

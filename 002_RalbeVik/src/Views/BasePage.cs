@@ -1,4 +1,5 @@
 using CommunityToolkit.Maui.Views;
+using Norlatia.Localization;
 using Norlatia.Models.Dto;
 using Norlatia.Services.Interfaces;
 using Microsoft.AspNetCore.SignalR.Client;
@@ -157,6 +158,115 @@ namespace RalbeVik.Views
             }
             
             return null;
+        }
+
+        #region BOTTOM MENU
+
+        /// <summary>
+        /// The bottom menu of the pages that show it. The new-match button offers the players and
+        /// opens the match once the popup closes with one; the page's view model stores it.
+        /// </summary>
+        protected async void DashboardClicked(object sender, TappedEventArgs e)
+        {
+            RemoveNavigationPage(typeof(DashboardView), true);
+            await Navigation.PushAsync(new DashboardView());
+        }
+
+        protected async void StatsClicked(object sender, TappedEventArgs e)
+        {
+            RemoveNavigationPage(typeof(StatView), true);
+            await Navigation.PushAsync(new StatView());
+        }
+
+        protected async void TrophiesClicked(object sender, TappedEventArgs e)
+        {
+            RemoveNavigationPage(typeof(TrophyView), true);
+            await Navigation.PushAsync(new TrophyView());
+        }
+
+        protected async void NotificationsClicked(object sender, TappedEventArgs e)
+        {
+            RemoveNavigationPage(typeof(NotificationsView), true);
+            await Navigation.PushAsync(new NotificationsView());
+        }
+
+        protected async void AddMatchClicked(object sender, TappedEventArgs e)
+        {
+            try
+            {
+                var viewModel = (dynamic)BindingContext;
+                var popup = new PlayMatchSelectionPopup(await ((ViewModels.BaseViewModel)viewModel).GetPlayers());
+                popup.Closed += async (s, args) =>
+                {
+                    if (args.Result is CreateMatchModel match)
+                    {
+                        viewModel.CreateMatch(match);
+                        _loadData = true;
+                        RemoveNavigationPage(typeof(MatchInProgressView), true);
+                        await Navigation.PushAsync(new MatchInProgressView());
+                    }
+                };
+                this.ShowPopup(popup);
+            }
+            catch (Exception)
+            {
+                await Norlatia.Services.ToastService.ShowAlert(Norlatia.Localization.AppLocalization.GeneralError);
+            }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// The bottom menu of the pages built in code, bound to the page's view model.
+        /// </summary>
+        protected Grid CreateBottomMenu()
+        {
+            var menu = new Grid { Style = (Style)Application.Current.Resources["GridMenu"], Padding = new Thickness(0, 5) };
+            EventHandler<TappedEventArgs>[] handlers = { DashboardClicked, StatsClicked, AddMatchClicked, TrophiesClicked, NotificationsClicked };
+            string[] texts = { AppLocalization.Dashboard, AppLocalization.Stats, "+", AppLocalization.Trophies, AppLocalization.Notifications };
+            for (int i = 0; i < handlers.Length; i++)
+            {
+                menu.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Star));
+                var item = new Label { Text = texts[i], HorizontalTextAlignment = TextAlignment.Center };
+                var tap = new TapGestureRecognizer();
+                tap.Tapped += handlers[i];
+                item.GestureRecognizers.Add(tap);
+                menu.Add(item, i);
+            }
+            var badge = new Label { HorizontalOptions = LayoutOptions.End, TextColor = (Color)Application.Current.Resources["Primary"] };
+            badge.SetBinding(Label.TextProperty, "NotificationsCount");
+            badge.SetBinding(VisualElement.IsVisibleProperty, new Binding("NotificationsCount", converter: new Converters.LongToBoolConverter()));
+            menu.Add(badge, 4);
+            return menu;
+        }
+
+        /// <summary>
+        /// A page built in code: its content above the bottom menu.
+        /// </summary>
+        protected void SetContentWithMenu(View content)
+        {
+            var root = new Grid { RowDefinitions = { new RowDefinition(GridLength.Star), new RowDefinition(new GridLength(50)) } };
+            root.Add(new ScrollView { Content = content }, 0, 0);
+            root.Add(CreateBottomMenu(), 0, 1);
+            Content = root;
+        }
+
+        protected static Label BoundLabel(string path, string format = null)
+        {
+            var label = new Label();
+            label.SetBinding(Label.TextProperty, new Binding(path, stringFormat: format));
+            return label;
+        }
+
+        protected static Button ActionButton(string text, EventHandler clicked, string visiblePath = null)
+        {
+            var button = new Button { Text = text };
+            button.Clicked += clicked;
+            if (visiblePath != null)
+            {
+                button.SetBinding(VisualElement.IsVisibleProperty, visiblePath);
+            }
+            return button;
         }
 
         protected void RemoveNavigationPage(Type t, bool removeFromStack = false)

@@ -1,4 +1,5 @@
 using CommunityToolkit.Maui.Converters;
+using RalbeVik.Converters;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 
@@ -95,12 +96,12 @@ public partial class DashboardView : BasePage
         }
     }
 
-    private sealed partial class DataTemplateContext
+    private sealed partial class cd
     {
         internal object[] parentValues;
         internal DashboardView root;
 
-        public DataTemplateContext()
+        public cd()
         {
         }
     }

@@ -5,10 +5,15 @@ namespace RalbeVik.Views;
 
 public partial class DashboardView : BasePage
 {
-	public DashboardView()
-	{
-		InitializeComponent();
-	}
+    /// <summary>
+    /// The set chips of a match card, built from the set template below.
+    /// </summary>
+    private sealed class ce
+    {
+        internal DashboardView root;
+
+        internal object LoadDataTemplate() => root.LoadDataTemplate.CreateContent();
+    }
 
     private DataTemplate LoadDataTemplate
     {

@@ -1,4 +1,5 @@
 using CommunityToolkit.Maui.Converters;
+using RalbeVik.Converters;
 using Norlatia.Models;
 using RalbeVik.ViewModels;
 

@@ -1,18 +1,10 @@
+using RalbeVik.ViewModels;
+
 namespace RalbeVik.Views;
 
 [QueryProperty(nameof(MatchModel), nameof(MatchModel))]
 public partial class MatchDetailView : BasePage
 {
-    /// <summary>
-    /// Konstruktor stránky
-    /// </summary>
-	public MatchDetailView(MatchDetailViewModel vm)
-    {
-        InitializeComponent();
-
-        BindingContext = vm;
-    }
-
     /// <summary>
     /// Při onAppearing u MatchDetail stránky sesynchronizuj vše s API. Zároveň potřijde i konfigurace
     /// </summary>

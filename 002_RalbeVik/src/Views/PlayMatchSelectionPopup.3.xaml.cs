@@ -13,7 +13,7 @@ namespace RalbeVik.Views;
 
 public partial class PlayMatchSelectionPopup : Popup
 {
-    private sealed partial class InvitationPlayerTemplate
+    private sealed partial class InvitationPlayersTemplateLoader
     {
         internal object[] parentValues; internal PlayMatchSelectionPopup root;
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 
 using CommunityToolkit.Maui.Converters;
+using RalbeVik.Converters;
 using CommunityToolkit.Maui.Views;
 
 using Norlatia.Localization;

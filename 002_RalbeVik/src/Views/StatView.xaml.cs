@@ -1,5 +1,4 @@
 using Norlatia.Localization;
-using Norlatia.Models.Statistics;
 using Norlatia.Services;
 using RalbeVik.ViewModels;
 

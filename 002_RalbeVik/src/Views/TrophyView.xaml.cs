@@ -1,7 +1,5 @@
 using CommunityToolkit.Maui.Views;
-using CommunityToolkit.Mvvm.Messaging;
 using Norlatia.Services;
-using RalbeVik.Messages;
 using RalbeVik.ViewModels;
 
 namespace RalbeVik.Views
