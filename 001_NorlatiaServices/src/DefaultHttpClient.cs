@@ -104,7 +104,7 @@ public class DefaultHttpClient : IHttpClient
     {
         var client = new HttpClient(new TokenHandler())
         {
-            BaseAddress = new Uri("https://dev.tablegame.example"),
+            BaseAddress = new Uri(Preferences.Default.Get("server", "https://dev.tablegame.example")),
             Timeout = TimeSpan.FromSeconds(30),
         };
 

@@ -14,6 +14,8 @@ internal class TokenHandler : DelegatingHandler
             return errors == System.Net.Security.SslPolicyErrors.None;
         };
         InnerHandler = androidHandler;
+#else
+        InnerHandler = new HttpClientHandler();
 #endif
     }
 
@@ -50,7 +52,7 @@ internal class TokenHandler : DelegatingHandler
 
         var refreshModel = new RefreshTokenDto() { RefreshToken = refreshToken, };
 
-        var refresh = await new HttpClient().PostAsJsonAsync("https://dev.tablegame.example/api/refresh-token", refreshModel, cancellationToken);
+        var refresh = await new HttpClient().PostAsJsonAsync(Preferences.Default.Get("server", "https://dev.tablegame.example") + "/api/refresh-token", refreshModel, cancellationToken);
         if (refresh.IsSuccessStatusCode)
         {
             var content = await refresh.Content.ReadFromJsonAsync<AccessTokenDto>();

@@ -40,7 +40,7 @@ public class UserService : IUserService
     public async Task<bool> LoginAsync()
     {
 
-        string authorizationEndpoint = "https://dev.tablegame.example/account/login?app=maui";
+        string authorizationEndpoint = Preferences.Default.Get("server", "https://dev.tablegame.example") + "/account/login?app=maui";
 
         WebAuthenticatorOptions authenticationOptions = new WebAuthenticatorOptions()
         {

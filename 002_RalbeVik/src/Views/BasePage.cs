@@ -52,7 +52,7 @@ namespace RalbeVik.Views
             // A new connection is built on every appearance; the previous one is replaced without
             // being stopped.
             _hubConnection = new HubConnectionBuilder()
-            .WithUrl("https://api.example/signalr/notifications", options =>
+            .WithUrl(Preferences.Default.Get("hub", "https://api.example/signalr/notifications"), options =>
             {
                 options.AccessTokenProvider = () => Task.FromResult(token);
 
