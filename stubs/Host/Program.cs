@@ -142,6 +142,8 @@ List<(Element, object?)> Render(Window window)
     var actions = new List<(Element, object?)>();
     var nav = window.Page!.Navigation;
     Page page = nav.ModalStack.LastOrDefault() ?? (window.Page as NavigationPage)?.CurrentPage ?? window.Page;
+    // A page shows alerts only once it has a handler.
+    page.Handler ??= new PageHandler(window.Handler!.MauiContext!);
     Console.WriteLine();
     Console.WriteLine($"=== {page.Title} ===");
     foreach (var toolbar in page.ToolbarItems)
@@ -198,4 +200,10 @@ class WindowHandler : Microsoft.Maui.Handlers.ElementHandler<IWindow, object>
 {
     public WindowHandler(IMauiContext context) : base(new PropertyMapper<IWindow, WindowHandler>()) => SetMauiContext(context);
     protected override object CreatePlatformElement() => new();
+}
+
+class PageHandler : Microsoft.Maui.Handlers.ViewHandler<IView, object>
+{
+    public PageHandler(IMauiContext context) : base(new PropertyMapper<IView, PageHandler>()) => SetMauiContext(context);
+    protected override object CreatePlatformView() => new();
 }

@@ -7,8 +7,6 @@ public class League
 {
     private readonly object _lock = new();
     private readonly int _tokenLifetime;
-    private readonly Dictionary<string, (int Player, DateTime Expires)> _accessTokens = new();
-    private readonly Dictionary<string, int> _refreshTokens = new();
     private readonly List<(int Season, GetMatchDto Match)> _matches = new();
     private readonly List<MatchInvitation> _invitations = new();
     private readonly List<(int Player, BellNotificationModel Notification)> _bell = new();
@@ -41,37 +39,28 @@ public class League
 
     // Tokens
 
-    public (string Access, string Refresh) SignIn(int player)
-    {
-        lock (_lock)
-        {
-            var refresh = Guid.NewGuid().ToString("N");
-            _refreshTokens[refresh] = player;
-            return (NewAccessToken(player), refresh);
-        }
-    }
+    /// <summary>
+    /// Tokens are signed, not stored, so a session outlives a restart of the stand-in:
+    /// "player.expiry.signature", the refresh token having no expiry.
+    /// </summary>
+    public (string Access, string Refresh) SignIn(int player) => (NewAccessToken(player), Sign($"{player}.refresh"));
 
-    public string? Refresh(string refreshToken)
-    {
-        lock (_lock)
-        {
-            return _refreshTokens.TryGetValue(refreshToken, out var player) ? NewAccessToken(player) : null;
-        }
-    }
+    public string? Refresh(string refreshToken) =>
+        Verify(refreshToken) is [var player, "refresh"] && int.TryParse(player, out var id) ? NewAccessToken(id) : null;
 
-    private string NewAccessToken(int player)
-    {
-        var token = Guid.NewGuid().ToString("N");
-        _accessTokens[token] = (player, DateTime.UtcNow.AddSeconds(_tokenLifetime));
-        return token;
-    }
+    private string NewAccessToken(int player) => Sign($"{player}.{DateTimeOffset.UtcNow.AddSeconds(_tokenLifetime).ToUnixTimeSeconds()}");
 
-    public int? PlayerOf(string token)
+    public int? PlayerOf(string token) =>
+        Verify(token) is [var player, var expiry] && long.TryParse(expiry, out var seconds) && seconds > DateTimeOffset.UtcNow.ToUnixTimeSeconds() ? int.Parse(player) : null;
+
+    private static readonly byte[] Secret = System.Text.Encoding.UTF8.GetBytes("norlatia stand-in server");
+
+    private static string Sign(string body) => body + "." + Convert.ToHexString(System.Security.Cryptography.HMACSHA256.HashData(Secret, System.Text.Encoding.UTF8.GetBytes(body)));
+
+    private static string[]? Verify(string token)
     {
-        lock (_lock)
-        {
-            return _accessTokens.TryGetValue(token, out var entry) && entry.Expires > DateTime.UtcNow ? entry.Player : null;
-        }
+        var cut = token.LastIndexOf('.');
+        return cut > 0 && Sign(token[..cut]) == token ? token[..cut].Split('.') : null;
     }
 
     public CurrentUserDto Me(int id)

@@ -29,7 +29,7 @@ public partial class AppStartView : BasePage
 
         // A restored session skips the interactive login; only when that fails is LoginAsync
         // tried, and any exception from it counts as not signed in.
-        _signed = await _userService.InitializeUserAsync();
+        await CheckAuthorizedUser();
         if (!_signed)
         {
             try

@@ -1,0 +1,126 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using Norlatia.Models.Dto;
+using Norlatia.Services;
+using Norlatia.Services.Interfaces;
+
+namespace Norlatia.Tests;
+
+/// <summary>
+/// The stand-in server on a free loopback port, with access tokens that live two seconds.
+/// </summary>
+public sealed class LeagueServer : IDisposable
+{
+    private readonly Process _process;
+    public string Url { get; }
+
+    public static string Built(string project) =>
+        Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs", project, "bin", new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name, "net10.0", project + ".dll"));
+
+    public LeagueServer()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+        listener.Stop();
+        _process = Process.Start(new ProcessStartInfo("dotnet", [Built("Server"), "--urls", Url, "--TokenLifetime", "2"]) { RedirectStandardOutput = true })!;
+        using var http = new HttpClient();
+        for (var i = 0; i < 100; i++)
+        {
+            try
+            {
+                http.GetAsync(Url + "/api/players").GetAwaiter().GetResult();
+                return;
+            }
+            catch (HttpRequestException)
+            {
+                Thread.Sleep(200);
+            }
+        }
+    }
+
+    public void Dispose() => _process.Kill();
+}
+
+[CollectionDefinition("server")]
+public class ServerCollection : ICollectionFixture<LeagueServer> { }
+
+[Collection("server")]
+public class LeagueServerTests(LeagueServer server)
+{
+    /// <summary>Signs a player in as the host's browser does and keeps the tokens as the app does.</summary>
+    private async Task<DefaultHttpClient> SignIn(string email)
+    {
+        var data = Directory.CreateTempSubdirectory().FullName;
+        var store = new FileStore(Path.Combine(data, "store.json"));
+        Device.Install(typeof(Preferences), store);
+        Device.Install(typeof(SecureStorage), store);
+        Device.Install(typeof(Connectivity), new Device());
+        store.Set("server", server.Url);
+        var result = await new Browser(_ => Task.FromResult(email)).AuthenticateAsync(new WebAuthenticatorOptions
+        {
+            Url = new Uri(server.Url + "/account/login?app=maui"),
+            CallbackUrl = new Uri("norlatia://"),
+        });
+        await store.SetAsync("access_token", result.AccessToken);
+        await store.SetAsync("refresh_token", result.RefreshToken);
+        return new DefaultHttpClient(new ConnectivityService());
+    }
+
+    [Fact]
+    public async Task AStoredMatchComesFirstWithItsSetsAndCountsOnTheBoards()
+    {
+        var http = await SignIn("boris@norlatia.example");
+        var matches = new MatchesService(http, null!);
+        var before = await matches.GetMatches(20, null, 0);
+        var board = (await http.GetAsync<MainScoreboardItemDtoArrayResult>("/api/scoreboards/main?season=")).Values;
+
+        MatchPlayer P(int id) => new() { Id = id };
+        var set = new MatchSet { TeamA = new() { Offense = P(2), Defense = P(3), Score = 10 }, TeamB = new() { Offense = P(4), Defense = P(5), Score = 3 },
+            Goals = [.. Enumerable.Repeat(new MatchSetGoal { IdPlayer = 2 }, 10), .. Enumerable.Repeat(new MatchSetGoal { IdPlayer = 5 }, 3)] };
+        await matches.CreateMatch(new CreateMatchModel { TeamA = [P(2), P(3)], TeamB = [P(4), P(5)], Sets = [set, set], EndedAt = DateTimeOffset.Now });
+
+        var first = (await matches.GetMatches(20, null, 0)).Values[0];
+        Assert.Equal(before.Values.Count + 1, (await matches.GetMatches(40, null, 0)).Values.Count);
+        Assert.Equal((2, 0), (first.TeamAScore, first.TeamBScore));
+        Assert.Equal(13, first.Sets[0].Goals.Count);
+        Assert.Contains(first.Achievements, x => x.IdPlayer == 2 && x.Name == "Sharpshooter");
+        var after = (await http.GetAsync<MainScoreboardItemDtoArrayResult>("/api/scoreboards/main?season=")).Values;
+        Assert.Equal(board.First(x => x.Id == 2).Score + 3, after.First(x => x.Id == 2).Score);
+    }
+
+    [Fact]
+    public async Task AnExpiredAccessTokenIsRefreshedAndTheCallGoesThrough()
+    {
+        var http = await SignIn("cyril@norlatia.example");
+        await Task.Delay(TimeSpan.FromSeconds(3));
+        var me = await http.GetAsync<CurrentUserDto>("/api/account/me");
+        Assert.Equal("Cyril Dvorak", me.DisplayName);
+    }
+
+    [Fact]
+    public async Task TheHostSignsInAndRestoresTheSession()
+    {
+        var data = Directory.CreateTempSubdirectory().FullName;
+        string Run(string input)
+        {
+            var host = Process.Start(new ProcessStartInfo("dotnet", [LeagueServer.Built("Host"), "--server", server.Url, "--data", data])
+            { RedirectStandardInput = true, RedirectStandardOutput = true })!;
+            host.StandardInput.Write(input);
+            host.StandardInput.Close();
+            var output = host.StandardOutput.ReadToEnd();
+            host.WaitForExit();
+            return output;
+        }
+
+        var first = Run("nobody@norlatia.example\ntap 1\nanna@norlatia.example\nquit\n");
+        Assert.Contains("? Sign in as", first);
+        Assert.Contains("=== Dashboard ===", first);
+        Assert.Contains("Anna Novak", first);
+
+        var second = Run("quit\n");
+        Assert.DoesNotContain("? Sign in as", second);
+        Assert.StartsWith("\n=== Dashboard ===", second.ReplaceLineEndings("\n"));
+    }
+}
