@@ -44,6 +44,7 @@ DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamed
 #pragma warning restore CS0612
 
 Window? window = null;
+object? alerts = null;
 ui.Dispatch(() =>
 {
     var app = MauiProgram.CreateMauiApp();
@@ -57,6 +58,7 @@ ui.Dispatch(() =>
     var application = (Application)app.Services.GetRequiredService<IApplication>();
     window = (Window)((IApplication)application).CreateWindow(new ActivationState(context));
     window.Handler = new WindowHandler(context);
+    alerts = typeof(Window).GetProperty("AlertManager", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(window)!;
     ((IWindow)window).Created();
     ((IWindow)window).Activated();
 });
@@ -142,8 +144,12 @@ List<(Element, object?)> Render(Window window)
     var actions = new List<(Element, object?)>();
     var nav = window.Page!.Navigation;
     Page page = nav.ModalStack.LastOrDefault() ?? (window.Page as NavigationPage)?.CurrentPage ?? window.Page;
-    // A page shows alerts only once it has a handler.
+    // A platform gives the shown page a handler and subscribes its window to the page's alerts.
     page.Handler ??= new PageHandler(window.Handler!.MauiContext!);
+    if (alerts!.GetType().GetProperty("Subscription")!.GetValue(alerts) == null)
+    {
+        alerts.GetType().GetMethod("Subscribe", Type.EmptyTypes)!.Invoke(alerts, null);
+    }
     Console.WriteLine();
     Console.WriteLine($"=== {page.Title} ===");
     foreach (var toolbar in page.ToolbarItems)

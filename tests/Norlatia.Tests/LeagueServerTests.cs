@@ -100,7 +100,7 @@ public class LeagueServerTests(LeagueServer server)
     }
 
     [Fact]
-    public async Task TheHostSignsInAndRestoresTheSession()
+    public async Task TheHostSignsInRestoresTheSessionAndLogsOut()
     {
         var data = Directory.CreateTempSubdirectory().FullName;
         string Run(string input)
@@ -119,8 +119,9 @@ public class LeagueServerTests(LeagueServer server)
         Assert.Contains("=== Dashboard ===", first);
         Assert.Contains("Anna Novak", first);
 
-        var second = Run("quit\n");
-        Assert.DoesNotContain("? Sign in as", second);
+        var second = Run("tap 2\nno\ntap 2\nyes\n\nquit\n");
+        Assert.DoesNotContain("? Sign in as", second[..second.IndexOf("> yes")]);
         Assert.StartsWith("\n=== Dashboard ===", second.ReplaceLineEndings("\n"));
+        Assert.Contains("? Sign in as", second[second.IndexOf("> yes")..]);
     }
 }
