@@ -157,8 +157,16 @@ List<(Element, object?)> Render(Window window)
         actions.Add((toolbar, null));
         Console.WriteLine($"[{actions.Count}] toolbar {(toolbar.IconImageSource as FontImageSource)?.Glyph switch { "\uF343" => "logout", "\uF004" => "profile", "\uf005" => "sign in", var g => g }}");
     }
+    // Plain texts are gathered on one line until the next numbered item or list row.
+    var texts = new List<string>();
+    void Flush(string indent)
+    {
+        if (texts.Count > 0) Console.WriteLine(indent + string.Join(" | ", texts));
+        texts.Clear();
+    }
     void Add(Element element, string text, string indent)
     {
+        Flush(indent);
         actions.Add((element, null));
         Console.WriteLine($"{indent}[{actions.Count}] {text}");
     }
@@ -169,7 +177,7 @@ List<(Element, object?)> Render(Window window)
         switch (element)
         {
             case Label label when !string.IsNullOrWhiteSpace(label.Text) || label.FormattedText != null:
-                if (tappable) Add(label, $"({label.Text})", indent); else Console.WriteLine($"{indent}{label.Text ?? label.FormattedText?.ToString()}");
+                if (tappable) Add(label, $"({label.Text})", indent); else texts.Add(label.Text ?? label.FormattedText?.ToString() ?? "");
                 return;
             case SearchBar s: Add(s, $"search: {s.Text} ({s.Placeholder})", indent); return;
             case InputView i: Add(i, $"entry: {i.Text} ({(i as Entry)?.Placeholder ?? (i as Editor)?.Placeholder})", indent); return;
@@ -186,8 +194,10 @@ List<(Element, object?)> Render(Window window)
                     var content = (View)(template is DataTemplateSelector selector ? selector.SelectTemplate(rows[i], list) : template).CreateContent();
                     content.BindingContext = rows[i];
                     content.Parent = list;
-                    if (list is SelectableItemsView { SelectionMode: not SelectionMode.None }) Console.WriteLine($"{indent}  #{i}");
+                    Flush(indent + "  ");
+                    if (list is SelectableItemsView { SelectionMode: not SelectionMode.None }) texts.Add($"#{i}");
                     Walk(content, indent + "  ");
+                    Flush(indent + "  ");
                 }
                 return;
         }
@@ -198,6 +208,7 @@ List<(Element, object?)> Render(Window window)
         }
     }
     Walk(page, "");
+    Flush("");
     return actions;
 }
 

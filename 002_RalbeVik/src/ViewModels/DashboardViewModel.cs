@@ -75,12 +75,14 @@ public class DashboardViewModel : BaseViewModel
             Matches = new ObservableCollection<GetMatchDto>();
         }
 
-        // Pages hold 20 matches each.
+        // Pages hold 20 matches each. A page goes into the collection it was asked for, so a
+        // reload that starts meanwhile (a season picked while loading) doesn't get it twice.
+        var matches = Matches;
         var getMatches = await _matchesService.GetMatches(20, CurrentSeason?.Id, page);
 
         foreach (var match in getMatches.Values)
         {
-            Matches.Add(match);
+            matches.Add(match);
         }
 
         // False once a page comes back empty, so callers can stop requesting further pages.

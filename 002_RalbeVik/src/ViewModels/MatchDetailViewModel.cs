@@ -153,10 +153,10 @@ public class MatchDetailViewModel : BaseViewModel
                 goal.IsTeamAGoal = teamAScorers.Any(x => x.Id == goal.Id);
                 // True for a goal by the offense player of either team.
                 goal.IsOffense = goal.IdPlayer == set.IdPlayerTeamBOffense || goal.IdPlayer == set.IdPlayerTeamAOffense;
-                // Running score within the set; IndexOf gives -1 for the other team's goals, so
-                // they get 0. With goals A, B, A the third goal has TeamAScore 2 and TeamBScore 0.
-                goal.TeamAScore = teamAScorers.IndexOf(goal) + 1;
-                goal.TeamBScore = teamBScorers.IndexOf(goal) + 1;
+                // Running score within the set: each team's goals up to this one. With goals A, B,
+                // A the third goal has TeamAScore 2 and TeamBScore 1.
+                goal.TeamAScore = teamAScorers.Count(x => set.Goals.IndexOf(x) <= set.Goals.IndexOf(goal));
+                goal.TeamBScore = teamBScorers.Count(x => set.Goals.IndexOf(x) <= set.Goals.IndexOf(goal));
             }
         }
     }

@@ -163,19 +163,20 @@ public class MatchInProgressViewModel : BaseViewModel
             return true;
 		}
 
-		// From the third set on, if either team is one set from winning, positions are aligned
-		// with the first set team A won and players may then change them. Otherwise both teams
+		// From the third set on, if either team is one set from winning, each team takes the
+		// positions of the first set it won (a team that won none keeps its starting ones) and
+		// players may then change them. Otherwise both teams
 		// swap offense and defense.
 		if (Match.Sets.Count() >= 2)
 		{
 			if (teamASetsWon + 1 == setsToWin || teamBSetsWon + 1 == setsToWin)
 			{
 				var lastTeamWonLastSet = Match.Sets.FirstOrDefault(x => x.TeamA.Score > x.TeamB.Score);
-				var winningTeam = Match.Sets.FirstOrDefault(x => x.TeamA.Score > x.TeamB.Score);
-				if (lastTeamWonLastSet.TeamA.Offense.Id != newSet.TeamA.Offense.Id){
+				var winningTeam = Match.Sets.FirstOrDefault(x => x.TeamB.Score > x.TeamA.Score);
+				if (lastTeamWonLastSet != null && lastTeamWonLastSet.TeamA.Offense.Id != newSet.TeamA.Offense.Id){
 					SwapOffenseAndDefense(newSet.TeamA);
 				}
-				if (winningTeam.TeamB.Offense.Id != newSet.TeamB.Offense.Id)
+				if (winningTeam != null && winningTeam.TeamB.Offense.Id != newSet.TeamB.Offense.Id)
 				{
 					SwapOffenseAndDefense(newSet.TeamB);
 				}

@@ -41,7 +41,8 @@ public partial class DashboardView : BasePage
 				// Seasons are awaited before the match, scoreboard and notification loads are
 				// started.
 				await _viewModel.GetSeasons();
-                Task.WhenAll(_viewModel.GetMatches(_page), _viewModel.GetScoreboard(), _viewModel.GetNotificationsCount());
+                _loadMoreAvailable = true;
+                Task.WhenAll(_viewModel.GetMatches(_page = 0), _viewModel.GetScoreboard(), _viewModel.GetNotificationsCount());
 
             }
 			_loadData = false;
@@ -89,6 +90,7 @@ public partial class DashboardView : BasePage
 		_viewModel.CurrentSeason = selectedSeason;
 		// A new season restarts paging at page 0 for both the match list and the scoreboard.
 		_page = 0;
+		_loadMoreAvailable = true;
         try
         {
             Task.WhenAll(_viewModel.GetMatches(_page), _viewModel.GetScoreboard());
