@@ -159,10 +159,12 @@ List<(Element, object?)> Render(Window window)
     }
     // Plain texts are gathered on one line until the next numbered item or list row.
     var texts = new List<string>();
+    var number = "";
     void Flush(string indent)
     {
-        if (texts.Count > 0) Console.WriteLine(indent + string.Join(" | ", texts));
+        if (texts.Count > 0 || number != "") Console.WriteLine(indent + number + string.Join(" | ", texts));
         texts.Clear();
+        number = "";
     }
     void Add(Element element, string text, string indent)
     {
@@ -181,8 +183,8 @@ List<(Element, object?)> Render(Window window)
                 return;
             case SearchBar s: Add(s, $"search: {s.Text} ({s.Placeholder})", indent); return;
             case InputView i: Add(i, $"entry: {i.Text} ({(i as Entry)?.Placeholder ?? (i as Editor)?.Placeholder})", indent); return;
-            case Button b: Add(b, $"<{b.Text}>", indent); return;
-            case ImageButton ib: Add(ib, $"<{(ib.Source as FontImageSource)?.Glyph switch { "\uF513" => "thumbs up", "\uF511" => "thumbs down", "\uF85E" => "detail", "\uF53A" => "trophies", var g => g }}>", indent); return;
+            case Button b: Add(b, $"<{b.Text}>{(b.IsEnabled ? "" : " (disabled)")}", indent); return;
+            case ImageButton ib: Add(ib, $"<{(ib.Source as FontImageSource)?.Glyph switch { "\uF513" => "thumbs up", "\uF511" => "thumbs down", "\uF85E" => "detail", "\uF53A" => "trophies", "ﮩ" => "swap", var g => g }}>", indent); return;
             case Switch s: Add(s, $"switch {(s.IsToggled ? "on" : "off")}", indent); return;
             case Picker p: Add(p, $"picker {p.Title}: {p.SelectedItem?.GetType().GetProperty("Name")?.GetValue(p.SelectedItem) ?? p.SelectedItem}", indent); return;
             case ItemsView list:
@@ -195,13 +197,20 @@ List<(Element, object?)> Render(Window window)
                     content.BindingContext = rows[i];
                     content.Parent = list;
                     Flush(indent + "  ");
-                    if (list is SelectableItemsView { SelectionMode: not SelectionMode.None }) texts.Add($"#{i}");
+                    if (list is SelectableItemsView { SelectionMode: not SelectionMode.None }) number = $"#{i} ";
                     Walk(content, indent + "  ");
                     Flush(indent + "  ");
                 }
                 return;
         }
-        if (tappable && element is View tapView) Add(tapView, "(tap)", indent);
+        if (tappable && element is View tapView)
+        {
+            // A tappable view is numbered on the line of the texts it holds.
+            Flush(indent);
+            actions.Add((tapView, null));
+            // A coloured background marks a selected row.
+            number = $"[{actions.Count}]{(tapView.BackgroundColor is { Alpha: > 0 } ? "*" : "")} ";
+        }
         foreach (var child in ((IElementController)element).LogicalChildren)
         {
             Walk(child, indent + (tappable ? "  " : ""));
