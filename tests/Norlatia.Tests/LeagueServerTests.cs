@@ -73,7 +73,7 @@ public class LeagueServerTests(LeagueServer server)
     {
         var http = await SignIn("boris@norlatia.example");
         var matches = new MatchesService(http, null!);
-        var before = await matches.GetMatches(20, null, 0);
+        var before = await matches.GetMatches(100, null, 0);
         var board = (await http.GetAsync<MainScoreboardItemDtoArrayResult>("/api/scoreboards/main?season=")).Values;
 
         MatchPlayer P(int id) => new() { Id = id };
@@ -82,7 +82,7 @@ public class LeagueServerTests(LeagueServer server)
         await matches.CreateMatch(new CreateMatchModel { TeamA = [P(2), P(3)], TeamB = [P(4), P(5)], Sets = [set, set], EndedAt = DateTimeOffset.Now });
 
         var first = (await matches.GetMatches(20, null, 0)).Values[0];
-        Assert.Equal(before.Values.Count + 1, (await matches.GetMatches(40, null, 0)).Values.Count);
+        Assert.Equal(before.Values.Count + 1, (await matches.GetMatches(100, null, 0)).Values.Count);
         Assert.Equal((2, 0), (first.TeamAScore, first.TeamBScore));
         Assert.Equal(13, first.Sets[0].Goals.Count);
         Assert.Contains(first.Achievements, x => x.IdPlayer == 2 && x.Name == "Sharpshooter");
