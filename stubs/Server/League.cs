@@ -80,14 +80,6 @@ public class League
         }
     }
 
-    public List<PushNotificationSubscribeModel> Subscriptions(int player)
-    {
-        lock (_lock)
-        {
-            return _subscriptions.TryGetValue(player, out var list) ? list.ToList() : new();
-        }
-    }
-
     // Matches
 
     /// <summary>A seeded set: the goals alternate between the two players of each team.</summary>

@@ -114,7 +114,8 @@ public class LeagueServerTests(LeagueServer server)
             return output;
         }
 
-        var first = Run("nobody@norlatia.example\ntap 1\nanna@norlatia.example\nquit\n");
+        var first = Run("nobody@norlatia.example\ntap 1\n\ntap 1\nanna@norlatia.example\nquit\n");
+        Assert.DoesNotContain("[error]", first);
         Assert.Contains("? Sign in as", first);
         Assert.Contains("=== Dashboard ===", first);
         Assert.Contains("Anna Novak", first);

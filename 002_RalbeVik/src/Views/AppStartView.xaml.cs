@@ -108,12 +108,19 @@ public partial class AppStartView : BasePage
     }
 
     /// <summary>
-    /// Manual retry from the toolbar; unlike OnAppearing, a LoginAsync exception is not caught
-    /// here.
+    /// Manual retry from the toolbar; as in OnAppearing, a refused or cancelled sign-in leaves
+    /// the start page as it is.
     /// </summary>
     private async void Login_Clicked(object sender, EventArgs e)
     {
-        _signed = await _userService.LoginAsync();
+        try
+        {
+            _signed = await _userService.LoginAsync();
+        }
+        catch
+        {
+            _signed = false;
+        }
         if (_signed)
         {
             SetUserTheme();
