@@ -181,6 +181,8 @@ List<(Element, object?)> Render(Window window)
             case Label label when !string.IsNullOrWhiteSpace(label.Text) || label.FormattedText != null:
                 if (tappable) Add(label, $"({label.Text})", indent); else texts.Add(label.Text ?? label.FormattedText?.ToString() ?? "");
                 return;
+            case Image { Source: FileImageSource file }: texts.Add($"<{file.File}>"); return;
+            case Image { Source: StreamImageSource }: texts.Add("<medal>"); return;
             case SearchBar s: Add(s, $"search: {s.Text} ({s.Placeholder})", indent); return;
             case InputView i: Add(i, $"entry: {i.Text} ({(i as Entry)?.Placeholder ?? (i as Editor)?.Placeholder})", indent); return;
             case Button b: Add(b, $"<{b.Text}>{(b.IsEnabled ? "" : " (disabled)")}", indent); return;

@@ -194,6 +194,7 @@ namespace RalbeVik.Views
         {
             try
             {
+                // Every view model behind a page with the menu has its own CreateMatch.
                 var viewModel = (dynamic)BindingContext;
                 var popup = new PlayMatchSelectionPopup(await ((ViewModels.BaseViewModel)viewModel).GetPlayers());
                 popup.Closed += async (s, args) =>
