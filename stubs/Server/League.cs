@@ -396,26 +396,28 @@ public class League
             var winners = set.TeamAWon ? new[] { set.IdPlayerTeamAOffense, set.IdPlayerTeamADefense } : new[] { set.IdPlayerTeamBOffense, set.IdPlayerTeamBDefense };
             foreach (var p in winners.Distinct())
             {
-                yield return Achievement(p, "Clean sheet", $"Won a set {Math.Max(set.ScoreTeamA, set.ScoreTeamB)}:0", "gold");
+                yield return Achievement(p, "Clean sheet", $"Won a set {Math.Max(set.ScoreTeamA, set.ScoreTeamB)}:0");
             }
         }
         if (m.Sets.Count > 0 && (m.TeamAWon && m.Sets[0].TeamBWon || m.TeamBWon && m.Sets[0].TeamAWon))
         {
             foreach (var p in m.TeamAWon ? m.TeamAPlayers : m.TeamBPlayers)
             {
-                yield return Achievement(p.IdPlayer, "Comeback", "Won after losing the first set", "silver");
+                yield return Achievement(p.IdPlayer, "Comeback", "Won after losing the first set");
             }
         }
         foreach (var scorer in m.Sets.SelectMany(s => s.Goals.GroupBy(g => g.IdPlayer)).Where(g => g.Count() >= 5).Select(g => g.Key))
         {
-            yield return Achievement(scorer, "Sharpshooter", "Five goals in one set", "bronze");
+            yield return Achievement(scorer, "Sharpshooter", "Five goals in one set");
         }
     }
 
-    private GetMatchAchievementDto Achievement(int player, string name, string description, string level) =>
-        new() { IdPlayer = player, PlayerDisplayName = Name(player), Name = name, Description = $"{description} ({level})" };
+    private GetMatchAchievementDto Achievement(int player, string name, string description) =>
+        new() { IdPlayer = player, PlayerDisplayName = Name(player), Name = name, Description = description };
 
-    private static string LevelOf(GetMatchAchievementDto a) => a.Description[(a.Description.LastIndexOf('(') + 1)..^1];
+    private static readonly Dictionary<string, string> Levels = new() { ["Clean sheet"] = "gold", ["Comeback"] = "silver", ["Sharpshooter"] = "bronze" };
+
+    private static string LevelOf(GetMatchAchievementDto a) => Levels[a.Name];
 
     public List<AchievementCollectionItemModel> AchievementCollection(string? season) => Matches(season)
         .SelectMany(m => m.Achievements).GroupBy(a => a.IdPlayer)
