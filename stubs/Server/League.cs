@@ -225,11 +225,11 @@ public class League
 
     private record Played(int Player, GetMatchDto Match, bool Won);
 
-    private static IEnumerable<Played> Results_(IEnumerable<GetMatchDto> matches) => matches.SelectMany(m =>
+    private static IEnumerable<Played> Appearances(IEnumerable<GetMatchDto> matches) => matches.SelectMany(m =>
         m.TeamAPlayers.Select(p => new Played(p.IdPlayer, m, m.TeamAWon)).Concat(m.TeamBPlayers.Select(p => new Played(p.IdPlayer, m, m.TeamBWon))));
 
     /// <summary>3 points a match won; positions by points, then by fewer matches.</summary>
-    private static List<(int Player, int Matches, int Points)> Rank(IEnumerable<GetMatchDto> matches) => Results_(matches)
+    private static List<(int Player, int Matches, int Points)> Rank(IEnumerable<GetMatchDto> matches) => Appearances(matches)
         .GroupBy(x => x.Player)
         .Select(g => (g.Key, g.Count(), 3 * g.Count(x => x.Won)))
         .OrderByDescending(x => x.Item3).ThenBy(x => x.Item2).ThenBy(x => x.Key).ToList();
@@ -321,7 +321,7 @@ public class League
         {
             all = _matches.Select(x => x.Match).ToList();
         }
-        var mine = Results_(all).Where(x => x.Player == id).ToList();
+        var mine = Appearances(all).Where(x => x.Player == id).ToList();
         var goalsToWin = Settings.NumberOfGoalsToWin;
         int tenToZeroWins = 0, tenToZeroLosts = 0, tenToNineWins = 0, tenToNineLosts = 0, goals = 0, allowed = 0, defenceWins = 0, offenseWins = 0;
         foreach (var (m, set) in mine.SelectMany(x => x.Match.Sets.Select(s => (x.Match, s))))
