@@ -115,7 +115,12 @@ class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
     }
 
     public void Stop() => _queue.CompleteAdding();
-    public override void Post(SendOrPostCallback d, object? state) { LastWork = DateTime.UtcNow; _queue.Add(() => d(state)); }
+    /// <summary>Work posted after Stop is dropped.</summary>
+    public override void Post(SendOrPostCallback d, object? state)
+    {
+        LastWork = DateTime.UtcNow;
+        try { _queue.Add(() => d(state)); } catch (InvalidOperationException) when (_queue.IsAddingCompleted) { }
+    }
     public override void Send(SendOrPostCallback d, object? state) => Invoke(() => { d(state); return 0; });
 
     public T Invoke<T>(Func<T> work)

@@ -183,6 +183,7 @@ List<(Element, object?)> Render(Window window)
                 return;
             case Image { Source: FileImageSource file }: texts.Add($"<{file.File}>"); return;
             case Image { Source: StreamImageSource }: texts.Add("<medal>"); return;
+            case Image { Source: FontImageSource { Glyph: "\uF415" } }: texts.Add("(+)"); return;
             case SearchBar s: Add(s, $"search: {s.Text} ({s.Placeholder})", indent); return;
             case InputView i: Add(i, $"entry: {i.Text} ({(i as Entry)?.Placeholder ?? (i as Editor)?.Placeholder})", indent); return;
             case Button b: Add(b, $"<{b.Text}>{(b.IsEnabled ? "" : " (disabled)")}", indent); return;

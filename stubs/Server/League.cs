@@ -533,14 +533,14 @@ public class League
 
     public long Unread(int player) => Bell(player).Count(x => !x.IsRead);
 
-    /// <summary>Marks the given notifications, or all when ids is null, and tells the player the new count.</summary>
+    /// <summary>Marks the given notifications, or all when ids is null, and tells the player's other connections the new count.</summary>
     public async Task<IResult> MarkRead(int player, List<string>? ids, string connectionId)
     {
         foreach (var n in Bell(player).Where(x => ids == null || ids.Contains(x.Id)))
         {
             n.IsRead = true;
         }
-        await Hub!.Clients.User(player.ToString()).SendAsync("onUpdateBellNotifications", (int)Unread(player));
+        await Hub!.Clients.GroupExcept(player.ToString(), connectionId ?? "").SendAsync("onUpdateBellNotifications", (int)Unread(player));
         return Results.Ok();
     }
 }

@@ -88,7 +88,11 @@ public record SeedPlayer(int Id, string FullName, string Email, ApplicationTheme
 public record SeedMatch(int Season, DateTimeOffset Date, List<int> TeamA, List<int> TeamB, List<int[]> Sets);
 public record Seed(List<SeedPlayer> Players, List<Season> Seasons, int CurrentSeason, TeamSettings Settings, List<SeedMatch> Matches);
 
-public class NotificationsHub : Hub { }
+/// <summary>Each connection joins its player's group, so a change can leave out the connection that made it.</summary>
+public class NotificationsHub : Hub
+{
+    public override Task OnConnectedAsync() => Groups.AddToGroupAsync(Context.ConnectionId, Context.UserIdentifier!);
+}
 
 /// <summary>
 /// Bearer tokens from the Authorization header, or from the access_token query of the hub.

@@ -160,6 +160,8 @@ public class AppJobTests(LeagueServer server)
             Assert.False(await play.GoalAdded(new MatchSetGoal { IdPlayer = scorer }));
         }
         Assert.Equal(2, play.Match.Sets.Count);
+        resumed.LoadSavedMatch();
+        Assert.Equal(10, resumed.Match.Sets[0].TeamA.Score);
         Assert.Equal((firstDefense.Id, firstOffense.Id), (play.CurrentSet.TeamA.Offense.Id, play.CurrentSet.TeamA.Defense.Id));
 
         var ended = false;

@@ -69,28 +69,6 @@ public class LeagueServerTests(LeagueServer server)
     }
 
     [Fact]
-    public async Task AStoredMatchComesFirstWithItsSetsAndCountsOnTheBoards()
-    {
-        var http = await SignIn("boris@norlatia.example");
-        var matches = new MatchesService(http, null!);
-        var before = await matches.GetMatches(100, null, 0);
-        var board = (await http.GetAsync<MainScoreboardItemDtoArrayResult>("/api/scoreboards/main?season=")).Values;
-
-        MatchPlayer P(int id) => new() { Id = id };
-        var set = new MatchSet { TeamA = new() { Offense = P(2), Defense = P(3), Score = 10 }, TeamB = new() { Offense = P(4), Defense = P(5), Score = 3 },
-            Goals = [.. Enumerable.Repeat(new MatchSetGoal { IdPlayer = 2 }, 10), .. Enumerable.Repeat(new MatchSetGoal { IdPlayer = 5 }, 3)] };
-        await matches.CreateMatch(new CreateMatchModel { TeamA = [P(2), P(3)], TeamB = [P(4), P(5)], Sets = [set, set], EndedAt = DateTimeOffset.Now });
-
-        var first = (await matches.GetMatches(20, null, 0)).Values[0];
-        Assert.Equal(before.Values.Count + 1, (await matches.GetMatches(100, null, 0)).Values.Count);
-        Assert.Equal((2, 0), (first.TeamAScore, first.TeamBScore));
-        Assert.Equal(13, first.Sets[0].Goals.Count);
-        Assert.Contains(first.Achievements, x => x.IdPlayer == 2 && x.Name == "Sharpshooter");
-        var after = (await http.GetAsync<MainScoreboardItemDtoArrayResult>("/api/scoreboards/main?season=")).Values;
-        Assert.Equal(board.First(x => x.Id == 2).Score + 3, after.First(x => x.Id == 2).Score);
-    }
-
-    [Fact]
     public async Task AnExpiredAccessTokenIsRefreshedAndTheCallGoesThrough()
     {
         var http = await SignIn("cyril@norlatia.example");

@@ -196,6 +196,7 @@ public class MatchInProgressViewModel : BaseViewModel
 		_stopwatch.Restart();
 		// Added last so it becomes CurrentSet.
 		Match.Sets.Add(newSet);
+        Preferences.Set("currentMatch", JsonSerializer.Serialize(Match));
         NotifyPropertyChanged(nameof(Match));
 		return false;
 

@@ -163,29 +163,34 @@ namespace RalbeVik.Views
         #region BOTTOM MENU
 
         /// <summary>
-        /// The bottom menu of the pages that show it. The new-match button offers the players and
-        /// opens the match once the popup closes with one; the page's view model stores it.
+        /// The bottom menu of the pages that show it; the entry of the page that is shown does
+        /// nothing. The new-match button offers the players and opens the match once the popup
+        /// closes with one; the page's view model stores it.
         /// </summary>
         protected async void DashboardClicked(object sender, TappedEventArgs e)
         {
+            if (this is DashboardView) return;
             RemoveNavigationPage(typeof(DashboardView), true);
             await Navigation.PushAsync(new DashboardView());
         }
 
         protected async void StatsClicked(object sender, TappedEventArgs e)
         {
+            if (this is StatView) return;
             RemoveNavigationPage(typeof(StatView), true);
             await Navigation.PushAsync(new StatView());
         }
 
         protected async void TrophiesClicked(object sender, TappedEventArgs e)
         {
+            if (this is TrophyView) return;
             RemoveNavigationPage(typeof(TrophyView), true);
             await Navigation.PushAsync(new TrophyView());
         }
 
         protected async void NotificationsClicked(object sender, TappedEventArgs e)
         {
+            if (this is NotificationsView) return;
             RemoveNavigationPage(typeof(NotificationsView), true);
             await Navigation.PushAsync(new NotificationsView());
         }

@@ -181,7 +181,7 @@ namespace RalbeVik.Views {
                 VerticalTextAlignment = TextAlignment.Center
             };
             teamAScore.SetBinding(Label.TextProperty, "Match.TeamAScore");
-            teamAScore.SetBinding(Label.TextColorProperty, new Binding("TeamAWon", converter: new BoolToPrimarySecondaryColorConverter()));
+            teamAScore.SetBinding(Label.TextColorProperty, new Binding("Match.TeamAWon", converter: new BoolToPrimarySecondaryColorConverter()));
             Grid.SetColumn(teamAScore, 1);
             Grid.SetRow(teamAScore, 2);
             matchGrid.Children.Add(teamAScore);
@@ -192,7 +192,7 @@ namespace RalbeVik.Views {
                 VerticalTextAlignment = TextAlignment.Center
             };
             teamBScore.SetBinding(Label.TextProperty, "Match.TeamBScore");
-            teamBScore.SetBinding(Label.TextColorProperty, new Binding("TeamBWon", converter: new BoolToPrimarySecondaryColorConverter()));
+            teamBScore.SetBinding(Label.TextColorProperty, new Binding("Match.TeamBWon", converter: new BoolToPrimarySecondaryColorConverter()));
             Grid.SetColumn(teamBScore, 3);
             Grid.SetRow(teamBScore, 2);
             matchGrid.Children.Add(teamBScore);

@@ -42,6 +42,8 @@ public class TrophyDetailView : BasePage
         {
             try
             {
+                // GetAchievements appends, so a reload starts from an empty list.
+                _viewModel.AchievementsCollection.Clear();
                 await _viewModel.GetAchievements(_playerId);
                 await _viewModel.GetNotificationsCount();
                 _loadData = false;
