@@ -257,6 +257,21 @@ namespace RalbeVik.Views
             Content = root;
         }
 
+        /// <summary>
+        /// Runs a page's action; a failure shows the general error.
+        /// </summary>
+        protected static async Task Run(Func<Task> action)
+        {
+            try
+            {
+                await action();
+            }
+            catch (Exception)
+            {
+                await Norlatia.Services.ToastService.ShowAlert(AppLocalization.GeneralError);
+            }
+        }
+
         protected static Label BoundLabel(string path, string format = null)
         {
             var label = new Label();

@@ -1,7 +1,6 @@
 using Norlatia.Localization;
 using Microsoft.Extensions.DependencyInjection;
 using Norlatia.Models.Dto;
-using Norlatia.Services;
 using RalbeVik.ViewModels;
 
 namespace RalbeVik.Views;
@@ -67,18 +66,6 @@ public partial class MatchDetailView : BasePage
     protected override void HandleNotificationsUpdated(int count)
     {
         ViewModel.NotificationsCount = count;
-    }
-
-    private static async Task Run(Func<Task> action)
-    {
-        try
-        {
-            await action();
-        }
-        catch (Exception)
-        {
-            await ToastService.ShowAlert(AppLocalization.GeneralError, true);
-        }
     }
 
     private object LoadTeamAPlayerTemplate() => CreateNameLabel("DisplayName", TextAlignment.End);

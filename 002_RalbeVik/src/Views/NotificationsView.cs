@@ -1,7 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Norlatia.Localization;
 using Norlatia.Models.Dto;
-using Norlatia.Services;
 using RalbeVik.ViewModels;
 
 namespace RalbeVik.Views;
@@ -114,16 +113,4 @@ public class NotificationsView : BasePage
     });
 
     protected override void HandleMatchInvitationsUpdated(object invitations) => Dispatcher.Dispatch(async () => await Run(_viewModel.GetMatchInvitations));
-
-    private static async Task Run(Func<Task> action)
-    {
-        try
-        {
-            await action();
-        }
-        catch (Exception)
-        {
-            await ToastService.ShowAlert(AppLocalization.GeneralError);
-        }
-    }
 }
