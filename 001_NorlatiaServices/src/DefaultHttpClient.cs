@@ -68,9 +68,7 @@ public class DefaultHttpClient : IHttpClient
         _connectivityService.EnsureConnected();
         var response = await _httpClient.PostAsJsonAsync(uri, data, jsonSerializerOptions);
         response.EnsureSuccessStatusCode();
-        // This read omits jsonSerializerOptions, so the response is parsed with the default
-        // options, not the camelCase and string-enum settings used for the request.
-        return await response.Content.ReadFromJsonAsync<T>();
+        return await response.Content.ReadFromJsonAsync<T>(jsonSerializerOptions);
     }
 
     public async Task PutAsync(string uri, object data)
@@ -85,8 +83,7 @@ public class DefaultHttpClient : IHttpClient
         _connectivityService.EnsureConnected();
         var response = await _httpClient.PutAsJsonAsync(uri, data, jsonSerializerOptions);
         response.EnsureSuccessStatusCode();
-        // As in PostAsync<T>, the response is parsed without the shared options.
-        return await response.Content.ReadFromJsonAsync<T>();
+        return await response.Content.ReadFromJsonAsync<T>(jsonSerializerOptions);
     }
 
     public async Task DeleteAsync(string uri)

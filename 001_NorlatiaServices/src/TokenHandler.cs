@@ -35,6 +35,7 @@ internal class TokenHandler : DelegatingHandler
             if (accessToken != null)
             {
                 request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", accessToken);
+                response.Dispose();
                 response = await base.SendAsync(request, cancellationToken);
             }
         }

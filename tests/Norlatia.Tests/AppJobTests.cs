@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Dispatching;
 using Norlatia.Models.Dto;
@@ -27,6 +28,7 @@ public class AppJobTests(LeagueServer server)
         Device.Install(typeof(AppInfo), new Device());
         DispatcherProvider.SetCurrent(new UiThread());
         _store.Set("server", server.Url);
+        _store.Set("hub", server.Url + "/signalr/notifications");
         var app = MauiProgram.CreateMauiApp();
         app.Services.GetRequiredService<IApplication>();
         await SignInAs(email);
@@ -84,6 +86,25 @@ public class AppJobTests(LeagueServer server)
 
         Assert.Equal(before + 1, match.ThumbUpCount);
         Assert.Contains(nameof(GetMatchDto.ThumbUpCount), changed);
+
+        // The counts come live over the page's hub connection; a page that appears again stops the one it had.
+        var page = new LivePage();
+        var first = await page.Appear(null);
+        await page.Appear(first);
+        Assert.Equal(HubConnectionState.Disconnected, first.State);
+    }
+
+    private sealed class LivePage : RalbeVik.Views.BasePage
+    {
+        public async Task<HubConnection> Appear(HubConnection? before)
+        {
+            OnAppearing();
+            for (var i = 0; i < 100 && (_hubConnection == before || _hubConnection.State != HubConnectionState.Connected); i++)
+            {
+                await Task.Delay(50);
+            }
+            return _hubConnection;
+        }
     }
 
     [Fact]
@@ -184,7 +205,7 @@ public class AppJobTests(LeagueServer server)
     {
         var services = await Boot("gita@norlatia.example");
         MatchPlayer P(int id) => new() { Id = id, DisplayName = $"P{id}" };
-        services.GetRequiredService<DashboardViewModel>().CreateMatch(new CreateMatchModel { TeamA = [P(1), P(2)], TeamB = [P(3), P(4)], Sets = [] });
+        services.GetRequiredService<DashboardViewModel>().CreateMatch(new CreateMatchModel { TeamA = [P(1), P(2)], TeamB = [P(3), P(4)], Sets = null });
         var play = services.GetRequiredService<MatchInProgressViewModel>();
         play.LoadMatch();
         play.TeamSettings = new TeamSettings { NumberOfGoalsToWin = 1, NumberOfWinnedSetsToWin = 3 };

@@ -103,4 +103,20 @@ public class LeagueServerTests(LeagueServer server)
         Assert.StartsWith("\n=== Dashboard ===", second.ReplaceLineEndings("\n"));
         Assert.Contains("? Sign in as", second[second.IndexOf("> yes")..]);
     }
+
+    [Fact]
+    public void PickingASeasonWhileTheServerIsDownShowsTheError()
+    {
+        var down = new LeagueServer();
+        var host = Process.Start(new ProcessStartInfo("dotnet", [LeagueServer.Built("Host"), "--server", down.Url, "--data", Directory.CreateTempSubdirectory().FullName])
+        { RedirectStandardInput = true, RedirectStandardOutput = true })!;
+        host.StandardInput.WriteLine("anna@norlatia.example");
+        while (host.StandardOutput.ReadLine() is { } line && !line.StartsWith("=== Dashboard")) { }
+        down.Dispose();
+        host.StandardInput.Write("pick 8 0\nquit\n");
+        host.StandardInput.Close();
+        var output = host.StandardOutput.ReadToEnd();
+        host.WaitForExit();
+        Assert.Contains("[snackbar]", output[output.IndexOf("> pick")..]);
+    }
 }

@@ -118,6 +118,7 @@ public abstract class BaseViewModel : INotifyPropertyChanged
                 },
             };
 
+            createMatchModel.Sets ??= new List<MatchSet>();
             createMatchModel.Sets.Add(matchSet);
 
             createMatchModel.CreatedAt = DateTimeOffset.Now;

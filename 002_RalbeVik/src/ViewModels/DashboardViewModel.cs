@@ -63,7 +63,7 @@ public class DashboardViewModel : BaseViewModel
         var currSeason = GetStoredCurrentSeason();
         // A season saved earlier wins over the server's current season. It is matched by Id so
         // CurrentSeason holds an instance from Seasons, and assigning it saves it again.
-        CurrentSeason = currSeason != null ? seasons.Values.FirstOrDefault(x=>x.Id == currSeason.Id): seasons.Current != null ? seasons.Current : seasons.Values.FirstOrDefault();
+        CurrentSeason = currSeason != null ? seasons.Values.FirstOrDefault(x=>x.Id == currSeason.Id) ?? seasons.Current ?? seasons.Values.FirstOrDefault() : seasons.Current != null ? seasons.Current : seasons.Values.FirstOrDefault();
     }
 
     public async Task<bool> GetMatches(int page = 0)

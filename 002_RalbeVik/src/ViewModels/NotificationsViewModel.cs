@@ -104,10 +104,10 @@ public class NotificationsViewModel : BaseViewModel
         var seasonCollection = await _matchesService.GetSeasons();
         Seasons = new ObservableCollection<Season>(seasonCollection.Values);
         var currSeason = GetStoredCurrentSeason();
-        // A stored season wins and is matched by Id among the fetched ones; if none matches, the
-        // result is null. With nothing stored, the server's current season is used, then the first
+        // A stored season wins and is matched by Id among the fetched ones. If none matches, or
+        // with nothing stored, the server's current season is used, then the first
         // one.
-        CurrentSeason = currSeason != null ? seasonCollection.Values.FirstOrDefault(x => x.Id == currSeason.Id) : seasonCollection.Current != null ? seasonCollection.Current : seasonCollection.Values.FirstOrDefault();
+        CurrentSeason = currSeason != null ? seasonCollection.Values.FirstOrDefault(x => x.Id == currSeason.Id) ?? seasonCollection.Current ?? seasonCollection.Values.FirstOrDefault() : seasonCollection.Current != null ? seasonCollection.Current : seasonCollection.Values.FirstOrDefault();
     }
 
     public async Task MarkNotificationAsRead(string id, string connectionId)

@@ -124,11 +124,10 @@ namespace RalbeVik.ViewModels
             var currSeason = GetStoredCurrentSeason();
 
             // A stored season is matched by Id so CurrentSeason is an instance from Seasons. If
-            // the stored season is missing from the list, the result is null and the server's
-            // Current is not tried. With nothing stored, Current comes first, then the first
+            // it is missing from the list, or nothing is stored, Current comes first, then the first
             // season; an empty list gives null.
             this.CurrentSeason = currSeason != null 
-                ? seasonCollection.Values.FirstOrDefault(x => x.Id == currSeason.Id)
+                ? seasonCollection.Values.FirstOrDefault(x => x.Id == currSeason.Id) ?? seasonCollection.Current ?? seasonCollection.Values.FirstOrDefault()
                 : seasonCollection.Current ?? seasonCollection.Values.FirstOrDefault();
         }
 

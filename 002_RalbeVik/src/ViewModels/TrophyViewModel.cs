@@ -35,7 +35,7 @@ namespace RalbeVik.ViewModels
 
         /// <summary>
         /// Uses the same season resolution as the stats screen. A stored season that is no longer
-        /// listed leaves CurrentSeason null.
+        /// listed gives way to the server's current season.
         /// </summary>
         public async Task GetSeasons()
         {
@@ -45,7 +45,7 @@ namespace RalbeVik.ViewModels
             var currSeason = GetStoredCurrentSeason();
 
             this.CurrentSeason = currSeason != null
-                ? seasonCollection.Values.FirstOrDefault(x => x.Id == currSeason.Id)
+                ? seasonCollection.Values.FirstOrDefault(x => x.Id == currSeason.Id) ?? seasonCollection.Current ?? seasonCollection.Values.FirstOrDefault()
                 : seasonCollection.Current ?? seasonCollection.Values.FirstOrDefault();
         }
 

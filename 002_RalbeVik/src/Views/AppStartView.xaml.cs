@@ -78,9 +78,8 @@ public partial class AppStartView : BasePage
         ToolbarItems.Clear();
 
         var tintColor = Color.FromArgb("ffffff");
-        // A dark system theme also picks the dark tint, even when the user chose Light.
-        if (Application.Current.PlatformAppTheme == AppTheme.Dark
-            || Application.Current.UserAppTheme == AppTheme.Dark)
+        // The theme in force (the user's choice, else the system's) picks the tint.
+        if (Application.Current.RequestedTheme == AppTheme.Dark)
         {
             Application.Current.Resources.TryGetValue("DefaultText", out var colorDark);
             // The cast throws if the resource key is missing, since TryGetValue leaves the value

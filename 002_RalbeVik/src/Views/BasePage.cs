@@ -49,8 +49,12 @@ namespace RalbeVik.Views
             // The token is read once here and captured, so reconnects keep sending this value
             // until the page appears again.
             var token = await SecureStorage.Default.GetAsync("access_token");
-            // A new connection is built on every appearance; the previous one is replaced without
+            // A new connection is built on every appearance; the previous one is disposed after
             // being stopped.
+            if (_hubConnection != null)
+            {
+                await _hubConnection.DisposeAsync();
+            }
             _hubConnection = new HubConnectionBuilder()
             .WithUrl(Preferences.Default.Get("hub", "https://api.example/signalr/notifications"), options =>
             {

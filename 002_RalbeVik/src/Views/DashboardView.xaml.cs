@@ -42,7 +42,7 @@ public partial class DashboardView : BasePage
 				// started.
 				await _viewModel.GetSeasons();
                 _loadMoreAvailable = true;
-                Task.WhenAll(_viewModel.GetMatches(_page = 0), _viewModel.GetScoreboard(), _viewModel.GetNotificationsCount());
+                await Task.WhenAll(_viewModel.GetMatches(_page = 0), _viewModel.GetScoreboard(), _viewModel.GetNotificationsCount());
 
             }
 			_loadData = false;
@@ -79,6 +79,7 @@ public partial class DashboardView : BasePage
 		}
 		catch(Exception ex)
 		{
+			_page--;
             await ToastService.ShowAlert(AppLocalization.GeneralError, true);
         }
           
@@ -93,7 +94,7 @@ public partial class DashboardView : BasePage
 		_loadMoreAvailable = true;
         try
         {
-            Task.WhenAll(_viewModel.GetMatches(_page), _viewModel.GetScoreboard());
+            await Task.WhenAll(_viewModel.GetMatches(_page), _viewModel.GetScoreboard());
         }
         catch (Exception)
         {
@@ -137,9 +138,9 @@ public partial class DashboardView : BasePage
         // Without Clear, the items would be added again each time.
         ToolbarItems.Clear();
         Color textColor = Color.FromArgb("ffffff");
-        // Light text resources are used when either the platform theme or the user-chosen theme is
+        // Light text resources are used when the theme in force, the user's or else the platform's, is
         // Light. Otherwise the White resource is used.
-        if (Application.Current.PlatformAppTheme == AppTheme.Light || Application.Current.UserAppTheme == AppTheme.Light)
+        if (Application.Current.RequestedTheme == AppTheme.Light)
         {
             Application.Current.Resources.TryGetValue("DefaultText", out object textColorObj);
             textColor = (Color)textColorObj;

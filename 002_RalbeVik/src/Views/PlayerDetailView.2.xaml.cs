@@ -15,6 +15,7 @@ public partial class PlayerDetailView : BasePage
         {
             var grid = new Grid
             {
+                BackgroundColor = (Color)FindStaticResource("White"),
                 ColumnDefinitions =
                 {
                     new ColumnDefinition(GridLength.Star),
@@ -50,7 +51,7 @@ public partial class PlayerDetailView : BasePage
                 2));
 
             // The 1-unit bottom padding lets the DefaultText background show below the grid as a
-            // thin separator line between rows; the grid itself has no background.
+            // thin separator line between rows; the grid itself covers the rest in White.
             return new ContentView
             {
                 Padding = new Thickness(0, 0, 0, 1),

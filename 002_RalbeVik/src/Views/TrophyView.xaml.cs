@@ -29,7 +29,7 @@ namespace RalbeVik.Views
 					// Seasons are awaited first so a current season exists before achievements are
 					// fetched for it.
 					await _viewModel.GetSeasons();
-					_viewModel.GetAchievements();
+					await _viewModel.GetAchievements();
 					_loadData = false;
 				}
 				catch (Exception ex)
