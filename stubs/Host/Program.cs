@@ -43,6 +43,16 @@ DispatcherProvider.SetCurrent(ui);
 DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new Device.FontSizes());
 #pragma warning restore CS0612
 
+// The page is shown once the UI thread has been idle for a while and no HTTP request is under way.
+long requests = 0;
+var lastRequest = DateTime.UtcNow;
+var meter = new System.Diagnostics.Metrics.MeterListener
+{
+    InstrumentPublished = (instrument, listener) => { if (instrument.Name == "http.client.active_requests") listener.EnableMeasurementEvents(instrument); },
+};
+meter.SetMeasurementEventCallback<long>((_, change, _, _) => { Interlocked.Add(ref requests, change); lastRequest = DateTime.UtcNow; });
+meter.Start();
+
 Window? window = null;
 object? alerts = null;
 ui.Dispatch(() =>
@@ -68,7 +78,7 @@ ui.Run();
 
 void Settle()
 {
-    do Thread.Sleep(100); while (ui.Pending > 0 || DateTime.UtcNow - ui.LastWork < TimeSpan.FromMilliseconds(400));
+    do Thread.Sleep(100); while (ui.Pending > 0 || Interlocked.Read(ref requests) > 0 || DateTime.UtcNow - (ui.LastWork > lastRequest ? ui.LastWork : lastRequest) < TimeSpan.FromMilliseconds(400));
 }
 
 void Drive()
