@@ -171,12 +171,12 @@ public class MatchInProgressViewModel : BaseViewModel
 		{
 			if (teamASetsWon + 1 == setsToWin || teamBSetsWon + 1 == setsToWin)
 			{
-				var lastTeamWonLastSet = Match.Sets.FirstOrDefault(x => x.TeamA.Score > x.TeamB.Score);
-				var winningTeam = Match.Sets.FirstOrDefault(x => x.TeamB.Score > x.TeamA.Score);
-				if (lastTeamWonLastSet != null && lastTeamWonLastSet.TeamA.Offense.Id != newSet.TeamA.Offense.Id){
+				var firstSetTeamAWon = Match.Sets.FirstOrDefault(x => x.TeamA.Score > x.TeamB.Score);
+				var firstSetTeamBWon = Match.Sets.FirstOrDefault(x => x.TeamB.Score > x.TeamA.Score);
+				if (firstSetTeamAWon != null && firstSetTeamAWon.TeamA.Offense.Id != newSet.TeamA.Offense.Id){
 					SwapOffenseAndDefense(newSet.TeamA);
 				}
-				if (winningTeam != null && winningTeam.TeamB.Offense.Id != newSet.TeamB.Offense.Id)
+				if (firstSetTeamBWon != null && firstSetTeamBWon.TeamB.Offense.Id != newSet.TeamB.Offense.Id)
 				{
 					SwapOffenseAndDefense(newSet.TeamB);
 				}

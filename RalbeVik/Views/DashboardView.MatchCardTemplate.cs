@@ -8,8 +8,15 @@ namespace RalbeVik.Views;
 
 public partial class DashboardView : BasePage
 {
-	private sealed partial class cd
+	private sealed class MatchCardTemplate
 	{
+		internal object[] parentValues;
+		internal DashboardView root;
+
+		public MatchCardTemplate()
+		{
+		}
+
 		internal object LoadDataTemplate()
 		{
 			// Builds one match card; called by the list's DataTemplate, so each visible item gets
@@ -130,7 +137,7 @@ public partial class DashboardView : BasePage
 			DataTemplate setsTemplate = new DataTemplate();
 			// Each card gets its own loader for set items, sharing the same root so set handlers
 			// reach the page.
-			ce setTemplateLoader = new ce();
+			SetChipTemplate setTemplateLoader = new SetChipTemplate();
 			setTemplateLoader.root = root;
 			setsTemplate.LoadTemplate = setTemplateLoader.LoadDataTemplate;
 			setsView.ItemTemplate = setsTemplate;

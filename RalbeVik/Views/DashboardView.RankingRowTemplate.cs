@@ -95,14 +95,4 @@ public partial class DashboardView : BasePage
             row.Children.Add(label);
         }
     }
-
-    private sealed partial class cd
-    {
-        internal object[] parentValues;
-        internal DashboardView root;
-
-        public cd()
-        {
-        }
-    }
 }

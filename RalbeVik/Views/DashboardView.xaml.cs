@@ -22,7 +22,7 @@ public partial class DashboardView : BasePage
 		_viewModel = MauiProgram.Services.GetService<DashboardViewModel>();
 		_userService = MauiProgram.Services.GetRequiredService<IUserService>();
 		BindingContext = _viewModel;
-		CollectionViewMatches.ItemTemplate = new DataTemplate(new cd { root = this }.LoadDataTemplate);
+		CollectionViewMatches.ItemTemplate = new DataTemplate(new MatchCardTemplate { root = this }.LoadDataTemplate);
 
     }
 	protected override async void OnAppearing()

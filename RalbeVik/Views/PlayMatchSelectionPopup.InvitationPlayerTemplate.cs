@@ -23,16 +23,16 @@ public partial class PlayMatchSelectionPopup : Popup
         /// </summary>
         internal object LoadDataTemplate()
         {
-            var w = new Grid {HorizontalOptions = LayoutOptions.FillAndExpand, Margin = new Thickness(0)};
+            var invitationRow = new Grid {HorizontalOptions = LayoutOptions.FillAndExpand, Margin = new Thickness(0)};
             // The whole row can also be hidden through the item's own IsVisible, independent of
             // selection.
-            w.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsVisible"));
+            invitationRow.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsVisible"));
             // A single fixed 24-unit row. The columns are 20 for the icon, a 10-unit gap, and the
             // rest for the name.
-            w.RowDefinitions.Add(new RowDefinition {Height = new GridLength(24)});
-            w.ColumnDefinitions.Add(new ColumnDefinition {Width = new GridLength(20)});
-            w.ColumnDefinitions.Add(new ColumnDefinition {Width = new GridLength(10)});
-            w.ColumnDefinitions.Add(new ColumnDefinition());
+            invitationRow.RowDefinitions.Add(new RowDefinition {Height = new GridLength(24)});
+            invitationRow.ColumnDefinitions.Add(new ColumnDefinition {Width = new GridLength(20)});
+            invitationRow.ColumnDefinitions.Add(new ColumnDefinition {Width = new GridLength(10)});
+            invitationRow.ColumnDefinitions.Add(new ColumnDefinition());
 
             var invitationSelectedImage = new Image
             {
@@ -53,7 +53,7 @@ public partial class PlayMatchSelectionPopup : Popup
                     "IsInvitationSelected"
                 )
             );
-            w.Children.Add(invitationSelectedImage);
+            invitationRow.Children.Add(invitationSelectedImage);
 
             var invitationNotSelectedIcon = new FontImageSource
             {
@@ -84,54 +84,54 @@ public partial class PlayMatchSelectionPopup : Popup
                     converter: new InvertedBoolConverter()
                 )
             );
-            w.Children.Add(invitationNotSelectedImage);
+            invitationRow.Children.Add(invitationNotSelectedImage);
 
             // The selected label is forced to white to sit on the selected background. The
             // unselected label below sets no TextColor and falls back to the default style.
-            var fullNameLabelCeil = new Label
+            var fullNameLabelSelected = new Label
             {
                 HorizontalTextAlignment = TextAlignment.Start,
                 TextColor = Colors.White,
                 VerticalTextAlignment = TextAlignment.Center,
             };
-            Grid.SetColumn(fullNameLabelCeil, 2);
-            fullNameLabelCeil.SetBinding(
+            Grid.SetColumn(fullNameLabelSelected, 2);
+            fullNameLabelSelected.SetBinding(
                 Label.TextProperty,
                 new Binding(
                     "FullName"
                 )
             );
-            fullNameLabelCeil.SetBinding(
+            fullNameLabelSelected.SetBinding(
                 VisualElement.IsVisibleProperty,
                 new Binding(
                     "IsInvitationSelected"
                 )
             );
-            w.Children.Add(fullNameLabelCeil);
+            invitationRow.Children.Add(fullNameLabelSelected);
     
-            var fullNameLabelKol = new Label
+            var fullNameLabelNotSelected = new Label
             {
                 HorizontalTextAlignment = TextAlignment.Start,
                 VerticalTextAlignment = TextAlignment.Center,
             };
-            Grid.SetColumn(fullNameLabelKol, 2);
-            fullNameLabelKol.SetBinding(
+            Grid.SetColumn(fullNameLabelNotSelected, 2);
+            fullNameLabelNotSelected.SetBinding(
                 Label.TextProperty,
                 new Binding(
                     "FullName"
                 )
             );
-            fullNameLabelKol.SetBinding(
+            fullNameLabelNotSelected.SetBinding(
                 VisualElement.IsVisibleProperty,
                 new Binding(
                     "IsInvitationSelected",
                     converter: new InvertedBoolConverter()
                 )
             );
-            w.Children.Add(fullNameLabelKol);
+            invitationRow.Children.Add(fullNameLabelNotSelected);
             // The background is derived from the same flag as the icons, so selection state and
             // highlight cannot drift apart.
-            w.SetBinding(
+            invitationRow.SetBinding(
                 VisualElement.BackgroundColorProperty,
                 new Binding(
                     "IsInvitationSelected",
@@ -145,9 +145,9 @@ public partial class PlayMatchSelectionPopup : Popup
             // root must be assigned before LoadDataTemplate runs, or this line throws. Each built
             // row adds its own handler pointing at the popup.
             invitationPlayerTap.Tapped += root.SelectInvitationPlayer;
-            w.GestureRecognizers.Add(invitationPlayerTap);
+            invitationRow.GestureRecognizers.Add(invitationPlayerTap);
 
-            return w;
+            return invitationRow;
         }
     }
 }

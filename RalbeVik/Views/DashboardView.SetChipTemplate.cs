@@ -8,14 +8,14 @@ public partial class DashboardView : BasePage
     /// <summary>
     /// The set chips of a match card, built from the set template below.
     /// </summary>
-    private sealed class ce
+    private sealed class SetChipTemplate
     {
         internal DashboardView root;
 
-        internal object LoadDataTemplate() => root.LoadDataTemplate.CreateContent();
+        internal object LoadDataTemplate() => root.SetChipDataTemplate.CreateContent();
     }
 
-    private DataTemplate LoadDataTemplate
+    private DataTemplate SetChipDataTemplate
     {
         get
         {
