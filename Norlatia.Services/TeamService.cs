@@ -17,8 +17,7 @@ public class TeamService : ITeamService
     /// </summary>
     public async Task<TeamBalanceCollectionDto> GetTeams(List<PlayerDto> playerDtos)
     {
-        var players = await _httpClient.GetAsync<TeamBalanceCollectionDto>("/api/teams/autobalance?p1=" + playerDtos[0].Id + "&p2=" + playerDtos[1].Id + "&p3=" + playerDtos[2].Id + "&p4=" + playerDtos[3].Id);
-        return players;
+        return await _httpClient.GetAsync<TeamBalanceCollectionDto>("/api/teams/autobalance?p1=" + playerDtos[0].Id + "&p2=" + playerDtos[1].Id + "&p3=" + playerDtos[2].Id + "&p4=" + playerDtos[3].Id);
     }
 
     public async Task<TeamSettings> GetTeamSettings()

@@ -14,6 +14,6 @@ public partial class MatchDetailView : BasePage
         // reappears.
         base.OnAppearing();
 
-        ((MatchDetailViewModel)BindingContext).OnAppearing();
+        ViewModel.OnAppearing();
     }
 }
